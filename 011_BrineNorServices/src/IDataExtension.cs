@@ -1,0 +1,11 @@
+using System.Threading;
+using System.Threading.Tasks;
+using BrineNor.Data.Abstractions;
+
+namespace BrineNor.Services
+{
+    public interface IDataExtension
+    {
+        Task InitializeDatabaseAsync(IDatabase database, CancellationToken cancellationToken = default);
+    }
+}

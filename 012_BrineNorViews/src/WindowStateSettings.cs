@@ -1,0 +1,58 @@
+using System.Diagnostics.CodeAnalysis;
+using System.IO;
+using System.Windows;
+using BrineNor.Services;
+
+namespace BrineNor.Views;
+
+/// <summary>
+/// Window bounds, state and splitter widths, stored as XML in the user's roaming application data
+/// folder.
+/// </summary>
+public class WindowStateSettings : XmlSettingsBase
+{
+    private static readonly string SettingsPath = Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+        @"EVRILIX Logic\BrineNor\WindowStateSettings.xml");
+
+    /// <summary>
+    /// WindowClosed always sets SplitterDistances, even to an empty string, before saving. So
+    /// non-null means a close has been saved.
+    /// </summary>
+    public bool IsPersisted => this.SplitterDistances != null;
+
+    public string? SplitterDistances
+    {
+        get; set;
+    }
+
+    public double WindowHeight
+    {
+        get; set;
+    }
+
+    public double WindowLeft
+    {
+        get; set;
+    }
+
+    public WindowState WindowState
+    {
+        get; set;
+    }
+
+    public double WindowTop
+    {
+        get; set;
+    }
+
+    public double WindowWidth
+    {
+        get; set;
+    }
+
+    public static WindowStateSettings Load()
+    {
+        return Load<WindowStateSettings>(SettingsPath);
+    }
+}
