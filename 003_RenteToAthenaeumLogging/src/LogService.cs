@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using RenteTo.Athenaeum.Logging.Entry;
 
 namespace RenteTo.Athenaeum.Logging
 {
