@@ -207,6 +207,9 @@ public class Database(
                     .Relations
                     .DeleteAsync(parentOnlyInverse.SourceId, parentOnlyInverse.TypeId, parentOnlyInverse.TargetId, cancellationToken)
                     .ConfigureAwait(false);
+
+                // The other documents still link to it, so it and its children stay.
+                return;
             }
             else
             {
