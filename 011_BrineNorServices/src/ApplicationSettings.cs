@@ -10,7 +10,7 @@ namespace BrineNor.Services
     /// <remarks>
     /// <para>The application settings are stored in the user's roaming profile.</para>
     /// </remarks>
-    public class ApplicationSettings : XmlSettingsBase
+    public class ApplicationSettings : RenteTo.Athenaeum.Configuration.XmlSettingsBase
     {
         // NOTE: The application company and product are inserted into the directory path format.
         private static readonly string SettingsPath = Path.Combine(
