@@ -9,7 +9,7 @@ namespace BrineNor.Views;
 /// Window bounds, state and splitter widths, stored as XML in the user's roaming application data
 /// folder.
 /// </summary>
-public class WindowStateSettings : XmlSettingsBase
+public class WindowStateSettings : RenteTo.Athenaeum.Configuration.XmlSettingsBase
 {
     private static readonly string SettingsPath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
