@@ -40,14 +40,12 @@ try
     if (File.Exists(location.LocalPath))
     {
         database = await manager.OpenAsync(location);
-        log.Write("Opened " + location.LocalPath);
-        Console.WriteLine("Opened " + location.LocalPath);
+        Report("Opened " + location.LocalPath);
     }
     else
     {
         database = await manager.CreateAsync(location);
-        log.Write("Created " + location.LocalPath);
-        Console.WriteLine("Created " + location.LocalPath);
+        Report("Created " + location.LocalPath);
     }
 
     var settings = ApplicationSettings.Load();
@@ -59,8 +57,7 @@ try
     {
         var source = new Uri(Path.GetFullPath(args[1]));
         await manager.ImportAsync(source, database, database.GetRoot());
-        log.Write("Imported " + source.LocalPath);
-        Console.WriteLine("Imported " + source.LocalPath);
+        Report("Imported " + source.LocalPath);
     }
 
     await PrintAsync(database, database.GetRoot(), 0);
@@ -78,6 +75,13 @@ finally
 {
     log.Dispose();
     Console.WriteLine("Log: " + logWriter.FileName);
+}
+
+// Each step is logged and shown.
+void Report(string message)
+{
+    log.Write(message);
+    Console.WriteLine(message);
 }
 
 static async Task PrintAsync(IDatabase database, Document document, int depth)
