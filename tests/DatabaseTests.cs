@@ -79,7 +79,7 @@ public class DatabaseTests
     public async Task FindDocumentsMatchesContentFilters()
     {
         await using var database = CreateDatabase();
-        await database.AddDocumentAsync(NewDocument(TypeA, new JsonObject { ["name"] = "Alpha", ["color"] = "red", ["tags"] = new JsonArray("north", "east"), ["due"] = "2024-03-05T10:00:00Z" }, Id(1)));
+        await database.AddDocumentAsync(NewDocument(TypeA, new JsonObject { ["name"] = "Alpha", ["color"] = "red", ["tags"] = new JsonArray("north", "east"), ["due"] = "1999-12-31T18:45:00Z" }, Id(1)));
         await database.AddDocumentAsync(NewDocument(TypeA, new JsonObject { ["name"] = "Beta", ["color"] = "red", ["tags"] = new JsonArray("south") }, Id(2)));
         await database.AddDocumentAsync(NewDocument(TypeB, new JsonObject { ["name"] = "Alpha", ["color"] = "blue" }, Id(3)));
 
@@ -88,7 +88,7 @@ public class DatabaseTests
 
         Assert.Equal(new[] { Id(1) }, await Find(new JsonObject { ["name"] = "alpha", ["color"] = "RED" }));
         Assert.Equal(new[] { Id(1), Id(2) }, await Find(new JsonObject { ["tags"] = new JsonArray("west", "south", "north") }));
-        Assert.Equal(new[] { Id(1) }, await Find(JsonNode.Parse("""{ "due": "2024-03-05T11:00:00+01:00" }""")!.AsObject()));
+        Assert.Equal(new[] { Id(1) }, await Find(JsonNode.Parse("""{ "due": "2000-01-01T00:15:00+05:30" }""")!.AsObject()));
         Assert.Empty(await Find(new JsonObject { ["color"] = "green" }));
         Assert.Equal(new[] { Id(3) }, await Find(new JsonObject { ["name"] = "Alpha" }, TypeB));
         Assert.Equal(new[] { Id(1), Id(2), Id(3) }, await Find(new JsonObject()));
@@ -152,6 +152,10 @@ public class DatabaseTests
         await database.AddRelationAsync(ids["folder"], Contains, ids["item"]);
         await database.AddRelationAsync(ids["folder"], Contains, ids["shared"]);
         await database.AddRelationAsync(ids["other"], Contains, ids["shared"]);
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => database.DeleteReferenceTargetAsync(ids["other"], ids["folder"]));
+        Assert.NotNull(await database.GetDocumentByIdAsync(ids["item"]));
+        Assert.Single(await database.GetRelationsForDocumentAsync(ids["root"]).ToListAsync());
 
         await database.DeleteReferenceTargetAsync(ids["root"], ids["folder"]);
 

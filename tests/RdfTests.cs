@@ -19,6 +19,7 @@ public class RdfTests
     private const string Mail = "4E9C6A5B1F8D4C0E9A7B6F5E4D3C2B1A";
     private const string Home = "5F0D7B6C2A9E4D1F8B8C7A6F5E4D3C2B";
     private const string Work = "6A1E8C7D3B0F4E2A9C9D8B7A6F5E4D3C";
+    private const string NoteType = "7B2F9D8E4C1A4F3B8D0E9C8B7A6F5E4D";
 
     private const string Prefixes = """
         @prefix rdf: <http://www.w3.org/1999/02/22-rdf-syntax-ns#> .
@@ -161,6 +162,22 @@ public class RdfTests
         Assert.Equal("User name", items[0].GetValueOrDefault<JsonObject>(".maps")!["login"]!.GetValue<string>());
         Assert.Null(items[1].GetValueOrDefault<JsonObject>(".maps"));
         Assert.Equal(0, dialog.Calls);
+        await manager.CloseAsync(database);
+    }
+
+    [Fact]
+    public async Task FileWithoutInputMapsAndWithATypeWithoutItemsIsImported()
+    {
+        var (manager, database) = await CreateDatabaseAsync(new PasswordDialog(null));
+        var statements = Vault
+            .Replace($"hv:{Login} rdf:type hvs:InputMap ; rdfs:label \"login\" .", $"hv:{NoteType} rdf:type hvs:Type ; rdfs:label \"Note\" .")
+            .Replace($" ; hv:{Login} hv:{UserName}", "");
+
+        await manager.ImportAsync(new Uri(WriteFile(statements)), database, database.GetRoot());
+
+        Assert.Equal("Note", (await database.GetDocumentByTypeAndIdAsync(SystemIds.DocumentType, Guid.Parse(NoteType)))!.GetName());
+        var folder = Assert.Single(await GetChildrenAsync(database, database.GetRoot().Id));
+        Assert.Equal(new[] { "Home", "Work" }, (await GetChildrenAsync(database, folder.Id)).Select(d => d.GetName()).Order());
         await manager.CloseAsync(database);
     }
 

@@ -130,9 +130,9 @@ namespace BrineNor.Data.Core
                     break;
 
                 case JsonValue:
-                    // ToJsonString keeps the quotes around strings. The trim does not remove them,
-                    // so date, number, time span and GUID strings go to the word split instead.
-                    var str = node.ToJsonString();
+                    // ToString gives a string value's own text, so date, number, time span and GUID
+                    // strings reach their search forms.
+                    var str = node.ToString();
                     foreach (var t in EnumerateSearchTerms(str.ToUpperInvariant()))
                         terms.Add(t);
                     break;

@@ -213,9 +213,9 @@ public class Database(
             }
             else
             {
-                // Single also throws when nothing targets documentId, for example when the
+                // Single throws unless the one link comes from parentId, for example when the
                 // starting pair is not actually linked.
-                var relation = inverseRelations.Single();
+                var relation = inverseRelations.Single(x => x.SourceId == parentId);
 
                 await persistentStore
                     .Relations
