@@ -66,6 +66,18 @@ public class LoggingTests
     }
 
     [Fact]
+    public void EnvironmentInfoIsAddedToTheExceptionOnce()
+    {
+        var exception = new InvalidOperationException("broken");
+
+        LogEntry.AppendEnvironmentInfo(exception);
+        LogEntry.AppendEnvironmentInfo(exception);
+
+        var keys = new[] { "AppDomainName", "BaseDirectory", "EntryAssembly", "MachineName", "ThreadIdentity", "TimeStamp", "WindowsIdentity" };
+        Assert.Equal(keys.Select(key => "Environment." + key), exception.Data.Keys.Cast<string>().Order());
+    }
+
+    [Fact]
     public void WriterExtensionsDefaultSeverityAndCategory()
     {
         var writer = new CollectingWriter();

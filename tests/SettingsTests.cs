@@ -32,6 +32,24 @@ public class SettingsTests
     }
 
     [Fact]
+    public void BareFileNameIsSavedInTheCurrentFolder()
+    {
+        var fileName = Guid.NewGuid().ToString("N") + ".xml";
+        try
+        {
+            var settings = XmlSettingsBase.Load<TestSettings>(fileName);
+            settings.Name = "bare";
+            settings.Save();
+
+            Assert.Equal("bare", XmlSettingsBase.Load<TestSettings>(fileName).Name);
+        }
+        finally
+        {
+            File.Delete(fileName);
+        }
+    }
+
+    [Fact]
     public void MissingOrMalformedFileGivesDefaults()
     {
         var fileName = TempFile();

@@ -184,10 +184,9 @@ namespace RenteTo.Athenaeum.Configuration
 
             try
             {
-                // Path.GetDirectoryName returns null for a root path. An empty result for a bare
-                // file name skips creation, because Directory.Exists is false for it and
-                // CreateDirectory would throw, and that error is not caught here.
-                if (path != null && !Directory.Exists(path))
+                // Path.GetDirectoryName returns null for a root path and an empty result for a
+                // bare file name. Both skip creation, because CreateDirectory would throw for them.
+                if (!string.IsNullOrEmpty(path) && !Directory.Exists(path))
                     Directory.CreateDirectory(path);
 
                 using (var writeStream = new StreamWriter(fileName))

@@ -148,7 +148,7 @@ namespace RenteTo.Athenaeum.Logging
 
             // The file name comes from the UTC time at construction, so each writer gets its own
             // file. Two writers built within the same second share one file.
-            var fileName = DateTime.UtcNow.ToString("yyyy-MM-dd-hh-mm-ss", CultureInfo.InvariantCulture) + ".log";
+            var fileName = DateTime.UtcNow.ToString("yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture) + ".log";
 
             // The result is <data folder>\<company>\<product>\<timestamp>.log. Both names become
             // folder levels, so they must be valid path segments.

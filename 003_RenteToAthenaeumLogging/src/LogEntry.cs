@@ -132,8 +132,8 @@ namespace RenteTo.Athenaeum.Logging
             }
 
             // This is the thread principal's identity name, which can differ from the Windows
-            // account recorded next.
-            exception.Data.Add("Environment.ThreadIdentity", Thread.CurrentPrincipal.Identity.Name);
+            // account recorded next. It is null when the application set no principal.
+            exception.Data.Add("Environment.ThreadIdentity", Thread.CurrentPrincipal?.Identity?.Name);
 
             try
             {
@@ -146,6 +146,12 @@ namespace RenteTo.Athenaeum.Logging
                 exception.Data.Add(
                     "Environment.WindowsIdentity",
                     "The caller does not have the correct permissions.");
+            }
+            catch (PlatformNotSupportedException)
+            {
+                exception.Data.Add(
+                    "Environment.WindowsIdentity",
+                    "Windows identities are not supported on this platform.");
             }
         }
 
