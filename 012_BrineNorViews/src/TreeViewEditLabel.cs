@@ -7,8 +7,8 @@ using System.Windows.Input;
 namespace BrineNor.Views;
 
 /// <summary>
-/// Tree item label that swaps to a text box for renaming in place. F2 on the selected item starts
-/// editing; Enter or losing focus keeps the text, and Escape restores it. It must sit inside a
+/// Tree item label that swaps to a text box for renaming in place. F2 or a click on the selected item
+/// starts editing; Enter or losing focus keeps the text, and Escape restores it. It must sit inside a
 /// TreeViewItem within a TreeView, or Loaded throws.
 /// </summary>
 public class TreeViewEditLabel : ContentControl
@@ -171,6 +171,11 @@ public class TreeViewEditLabel : ContentControl
 
     private void TreeViewItemMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
     {
+        // A click on the item that was already selected starts editing, as F2 does.
+        if (!this.isMouseLeftButtonSelection && this.treeViewItem!.IsSelected)
+        {
+            this.IsEditing = true;
+        }
     }
 
     private void TreeViewItemPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

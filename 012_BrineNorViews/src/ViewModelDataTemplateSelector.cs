@@ -72,9 +72,9 @@ public class ViewModelDataTemplateSelector : DataTemplateSelector
                         }
 
                         // A name without an assembly only resolves in the calling assembly or the
-                        // core library; otherwise the model assembly is scanned.
+                        // core library; otherwise the search assembly is scanned.
                         var templateType = Type.GetType(templateTypeName)
-                            ?? modelAssembly.GetTypes().FirstOrDefault(t => t.FullName == templateTypeName);
+                            ?? searchAssembly.GetTypes().FirstOrDefault(t => t.FullName == templateTypeName);
 
                         if (templateType != null && frameworkElementType.IsAssignableFrom(templateType))
                         {

@@ -107,7 +107,7 @@ public static class WindowStatePersistence
                 var column = Grid.GetColumn(splitter);
                 var widths = distances[index].Split(',');
 
-                if (column - 1 < grid.ColumnDefinitions.Count && widths.Length != 0)
+                if (column > 0 && column - 1 < grid.ColumnDefinitions.Count && widths.Length != 0)
                 {
                     var left = converter.ConvertFromString(widths[0]);
                     if (left != null)

@@ -302,6 +302,8 @@ namespace BrineNor.Views.DragDrop
             if (this.hoverElement != null)
             {
                 AdornerLayer.GetAdornerLayer(this.hoverElement)?.Remove(this.hoverAdorner);
+
+                this.hoverElement = null;
             }
 
             e.Effects = DragDropEffects.None;
