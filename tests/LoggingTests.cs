@@ -18,6 +18,11 @@ public class LoggingTests
         public void Write(LogEntry entry) => Entries.Add(entry);
     }
 
+    private sealed class ThrowingWriter : ILogWriter
+    {
+        public void Write(LogEntry entry) => throw new IOException("disk full");
+    }
+
     [Fact]
     public void LogServiceHandsEntriesToMatchingWritersUntilUnregistered()
     {
@@ -28,6 +33,7 @@ public class LoggingTests
 
         using (var service = new LogService())
         {
+            service.Register(new ThrowingWriter(), LogSeverity.Information, LogCategory.None);
             service.Register(all, LogSeverity.Information, LogCategory.None);
             service.Register(errorsOnly, LogSeverity.Error, LogCategory.None);
             service.Register(storageOnly, LogSeverity.Warning, TestCategory.Storage);

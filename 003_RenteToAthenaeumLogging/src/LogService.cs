@@ -21,6 +21,7 @@ namespace RenteTo.Athenaeum.Logging
 
     // logging
     private List<RegisteredWriter> writers;
+    private readonly object writersLock = new object();
 
     #endregion Fields
 
@@ -104,14 +105,18 @@ namespace RenteTo.Athenaeum.Logging
       #endregion Should Be Guarded By Host, Defensive Check Only
 
       // The list is replaced rather than changed in place, so a foreach already running on the
-      // worker keeps its own snapshot instead of throwing.
-      writers
-          = new List<RegisteredWriter>(writers)
-                {
-                    new RegisteredWriter(writer,
-                                         (LogSeverity)Enum.ToObject(typeof(LogSeverity), severity),
-                                         (LogCategory)Enum.ToObject(typeof(LogCategory), category))
-                };
+      // worker keeps its own snapshot instead of throwing. The lock keeps two replacements from
+      // starting from the same old list.
+      lock (writersLock)
+      {
+        writers
+            = new List<RegisteredWriter>(writers)
+                  {
+                      new RegisteredWriter(writer,
+                                           (LogSeverity)Enum.ToObject(typeof(LogSeverity), severity),
+                                           (LogCategory)Enum.ToObject(typeof(LogCategory), category))
+                  };
+      }
     }
 
     /// <summary>
@@ -124,8 +129,11 @@ namespace RenteTo.Athenaeum.Logging
       {
         // This builds a new list for the same reason as Register. Every registration of this
         // writer is removed.
-        writers
-            = writers.Where(w => w.Writer != writer).ToList();
+        lock (writersLock)
+        {
+          writers
+              = writers.Where(w => w.Writer != writer).ToList();
+        }
       }
     }
 
@@ -197,7 +205,14 @@ namespace RenteTo.Athenaeum.Logging
                                    || (registry.Category == category))
                                   && (registry.Severity <= severity)))
           {
-            registry.Writer.Write(entry);
+            // A writer that throws must not end the worker, nor keep the entry from the other writers.
+            try
+            {
+              registry.Writer.Write(entry);
+            }
+            catch (Exception)
+            {
+            }
           }
         }
       }
