@@ -160,7 +160,7 @@ namespace BrineNor.Services
 				// Copy existing file to a backup file.
 				String backupFileName = Path.Combine(Path.GetDirectoryName(fileName) ?? String.Empty,
 					Path.GetFileNameWithoutExtension(fileName) + '.'
-					+ DateTime.Now.ToString("yyyyMMddhhmmss", CultureInfo.InvariantCulture) + ".backup");
+					+ DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + ".backup");
 				// The copy is made before any upgrade, so the original content survives a failed
 				// upgrade. Without an overwrite flag, File.Copy throws if the backup name already
 				// exists, and nothing has been opened yet at that point. The backup is never

@@ -70,12 +70,20 @@ namespace BrineNor.Services
                 {
                     // Create the new database.
                     var database = await dataSource.CreateAsync(location).ConfigureAwait(true);
-                    await database.EnsureSystemDocumentsAsync(true).ConfigureAwait(true);
-
-                    // Apply all the data extension initializers.
-                    foreach (var dataExtension in _dataExtensions)
+                    try
                     {
-                        await dataExtension.InitializeDatabaseAsync(database).ConfigureAwait(true);
+                        await database.EnsureSystemDocumentsAsync(true).ConfigureAwait(true);
+
+                        // Apply all the data extension initializers.
+                        foreach (var dataExtension in _dataExtensions)
+                        {
+                            await dataExtension.InitializeDatabaseAsync(database).ConfigureAwait(true);
+                        }
+                    }
+                    catch
+                    {
+                        await database.DisposeAsync().ConfigureAwait(true);
+                        throw;
                     }
 
                     // Create a reference to the opened database.
@@ -132,17 +140,17 @@ namespace BrineNor.Services
             try
             {
                 await database.EnsureSystemDocumentsAsync(false).ConfigureAwait(true);
+
+                // Apply all the data extension initializers.
+                foreach (var dataExtension in _dataExtensions)
+                {
+                    await dataExtension.InitializeDatabaseAsync(database).ConfigureAwait(true);
+                }
             }
             catch
             {
                 await database.DisposeAsync().ConfigureAwait(true);
                 throw;
-            }
-
-            // Apply all the data extension initializers.
-            foreach (var dataExtension in _dataExtensions)
-            {
-                await dataExtension.InitializeDatabaseAsync(database).ConfigureAwait(true);
             }
 
             // Create a reference to the opened database.

@@ -65,7 +65,7 @@ namespace BrineNor.Services
                     using (CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read))
                     {
                         Byte[] decryptedBytes = new Byte[bytes.Length];
-                        int realLength = cryptoStream.Read(decryptedBytes, 0, decryptedBytes.Length);
+                        int realLength = cryptoStream.ReadAtLeast(decryptedBytes, decryptedBytes.Length, false);
                         string decrypted = Encoding.UTF8.GetString(decryptedBytes, 0, realLength);
                         return decrypted;
                     }
