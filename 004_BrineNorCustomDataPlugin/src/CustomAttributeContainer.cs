@@ -42,7 +42,7 @@ namespace BrineNor.CustomData.Plugin
             this.attributes = new Dictionary<System.Uri, INode>();
 
             // Only nodes typed as attributes are cached, keyed by their URI; attributes created
-            // later through the name lookup are stored in the container but not added here.
+            // later through the name lookup are stored in the container and added here too.
             foreach (INode node in container.GetNodesWithPredicateObject(Rdf.Type, Hvs.Attribute))
             {
                 attributes.Add(node.Uri, node);
@@ -114,6 +114,7 @@ namespace BrineNor.CustomData.Plugin
                 node[Rdf.Type] = Hvs.Attribute;
                 node[Rdfs.Label] = name;
                 this.container.AddReplace(node);
+                this.attributes.Add(node.Uri, node);
                 attribute = node;
             }
 

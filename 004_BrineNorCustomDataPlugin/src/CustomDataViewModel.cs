@@ -114,13 +114,13 @@ namespace BrineNor.CustomData.Plugin
         private static void SplitAttributeCount(string attribute, out string root, out int count)
         {
             // Takes the trailing digits as the count, e.g. "Row 12" gives root "Row" and count 12,
-            // and "Row" gives count 0; a run of digits too long for an int makes the parse throw.
+            // and "Row" gives count 0; a run of digits too long for an int is no count and stays
+            // part of the root.
             Regex regex = new Regex(@"(\d+)$");
             Match match = regex.Match(attribute);
-            if (match.Success)
+            if (match.Success && int.TryParse(match.Groups[0].Value, NumberStyles.Integer, CultureInfo.CurrentCulture, out count))
 			{
                 root = attribute.Substring(0, match.Groups[0].Index).TrimEnd();
-                count = int.Parse(match.Groups[0].Value, CultureInfo.CurrentCulture);
             }
             else
             {
