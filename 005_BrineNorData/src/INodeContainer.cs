@@ -16,7 +16,7 @@ namespace BrineNor.Data {
       // each case. Add and Remove throw ArgumentNullException for a null node and otherwise return
       // false when they fail. GetNodeWithSubject returns null when no node matches.
       // GetSubjectsWithPredicateObject returns an empty collection, never null. Read throws
-      // NodeDataException on malformed data. The container implements IDisposable, so whoever
+      // InvalidDataException on malformed data. The container implements IDisposable, so whoever
       // creates it must dispose it when finished.
       get;
     }
@@ -47,7 +47,7 @@ namespace BrineNor.Data {
     /// Reads the specified TextReader.
     /// </summary>
     /// <param name="stream">A <see cref="TextReader"/> to read from.</param>
-    /// <exception cref="NodeDataException">The data is malformed.</exception>
+    /// <exception cref="InvalidDataException">The data is malformed.</exception>
     void Read(TextReader stream);
 
     /// <summary>

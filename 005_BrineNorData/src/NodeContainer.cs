@@ -64,14 +64,14 @@ namespace BrineNor.Data {
                 throw new ArgumentNullException("node");
             }
 
-            // Add replaces the record. The old triples of the subject are retracted first, so the
-            // result is true when a record was replaced. ToArray snapshots them before the graph
-            // changes.
+            // Add replaces the record. The old triples of the subject are retracted first, and the
+            // result is true when a record was stored or replaced. ToArray snapshots them before
+            // the graph changes.
             bool result = graph.Retract(graph.GetTriplesWithSubject(node.Uri).ToArray());
             IUriNode subj = graph.CreateUriNode(node.Uri);
             // A node with no values leaves the subject absent, and GetNodeWithSubject then returns
             // null.
-            graph.Assert(node.Values.Select(v => new Triple(subj, graph.CreateUriNode(v.Predicate), nodeConverter.Convert(v.Object))));
+            result |= graph.Assert(node.Values.Select(v => new Triple(subj, graph.CreateUriNode(v.Predicate), nodeConverter.Convert(v.Object))));
 
             return result;
         }
