@@ -41,9 +41,9 @@ namespace BrineNor.Data.Core
             var normalized = value.Trim();
 
             // A value that parses as a date yields only its date and time terms. For example,
-            // "2024-03-05 14:30:00" gives "03/05/2024" and "14:30:00". The parse uses the current
-            // culture.
-            if (DateTime.TryParse(normalized, out var dt))
+            // "2024-03-05 14:30:00" gives "03/05/2024" and "14:30:00". The parse uses the invariant
+            // culture, so every machine reads a date the same way.
+            if (DateTime.TryParse(normalized, CultureInfo.InvariantCulture, DateTimeStyles.None, out var dt))
             {
                 var utc = dt.Kind == DateTimeKind.Local ? dt.ToUniversalTime() : dt;
                 yield return utc.ToString("d", CultureInfo.InvariantCulture);
