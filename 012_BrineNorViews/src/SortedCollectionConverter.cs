@@ -81,9 +81,9 @@ public partial class SortedCollectionConverter : IValueConverter
 			var valueX = propertyX?.GetValue(x, null) as string;
 			var valueY = propertyY?.GetValue(y, null) as string;
 
-			// When either side lacks the property or it is not a string, the items fall back to
-			// Comparer.Default on the objects themselves.
-			if (valueX == null || valueY == null) return System.Collections.Comparer.Default.Compare(x, y);
+			// When either side lacks the property or it is not a string, the missing value sorts
+			// first; the view models themselves need not be comparable.
+			if (valueX == null || valueY == null) return System.Collections.Comparer.Default.Compare(valueX, valueY);
 
 			return comparer.Compare(valueX, valueY);
 		}

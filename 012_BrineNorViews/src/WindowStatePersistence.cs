@@ -84,8 +84,8 @@ public static class WindowStatePersistence
     }
 
     /// <summary>
-    /// Applies the saved pairs in splitter order, one entry per splitter, and stops when the
-    /// entries run out.
+    /// Applies the saved pairs in splitter order, one entry per splitter that
+    /// GetSplitterDistances records, and stops when the entries run out.
     /// </summary>
     private static void SetSplitterDistances(Window window, WindowStateSettings settings)
     {
@@ -102,9 +102,10 @@ public static class WindowStatePersistence
         foreach (var splitter in window.FindChildren<GridSplitter>())
         {
             var grid = splitter.FindParent<Grid>();
-            if (grid != null)
+            var column = Grid.GetColumn(splitter);
+            // Only the splitters that GetSplitterDistances records have an entry.
+            if (grid != null && grid.ColumnDefinitions.Count > 2 && column > 0 && column < grid.ColumnDefinitions.Count - 1)
             {
-                var column = Grid.GetColumn(splitter);
                 var widths = distances[index].Split(',');
 
                 if (column > 0 && column - 1 < grid.ColumnDefinitions.Count && widths.Length != 0)
@@ -124,16 +125,16 @@ public static class WindowStatePersistence
                         grid.ColumnDefinitions[column + 1].Width = (GridLength)right;
                     }
                 }
-            }
 
-            if (++index >= distances.Length)
-            {
-                return;
+                if (++index >= distances.Length)
+                {
+                    return;
+                }
             }
         }
 
         settings.SplitterDistances =
-              distances.ToString();
+              string.Join(';', distances);
     }
 
     /// <summary>
@@ -193,7 +194,7 @@ public static class WindowStatePersistence
         {
             // Every field is overwritten before saving; loading first only supplies the file's
             // existing object.
-            var settings = WindowStateSettings.Load();
+            var settings = WindowStateSettings.Load(GetKey(window));
             GetWindowState(settings, window);
             GetSplitterDistances(settings, window);
             settings.Save();
@@ -207,7 +208,7 @@ public static class WindowStatePersistence
     private static void WindowInitialized(object? sender, EventArgs e)
     {
         var window = (Window)sender!;
-        var settings = WindowStateSettings.Load();
+        var settings = WindowStateSettings.Load(GetKey(window));
         if (!settings.IsPersisted)
         {
             return;
@@ -224,7 +225,7 @@ public static class WindowStatePersistence
     private static void WindowLoaded(object? sender, RoutedEventArgs e)
     {
         var window = (Window)sender!;
-        var settings = WindowStateSettings.Load();
+        var settings = WindowStateSettings.Load(GetKey(window));
         if (!settings.IsPersisted)
         {
             return;

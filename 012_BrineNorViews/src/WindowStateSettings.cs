@@ -51,8 +51,12 @@ public class WindowStateSettings : RenteTo.Athenaeum.Configuration.XmlSettingsBa
         get; set;
     }
 
-    public static WindowStateSettings Load()
+    /// <summary>
+    /// Each window key has a file of its own beside SettingsPath, for example
+    /// WindowStateSettings.Main.xml for the key "Main".
+    /// </summary>
+    public static WindowStateSettings Load(string? key)
     {
-        return Load<WindowStateSettings>(SettingsPath);
+        return Load<WindowStateSettings>(Path.ChangeExtension(SettingsPath, key + ".xml"));
     }
 }
