@@ -12,8 +12,8 @@ namespace BrineNor.Data.Sqlite
             {
                 // Foreign key constraint failed
                 787 => DatabaseError.ForeignKeyConstraintFailed,
-                // A UNIQUE constraint failed
-                1555 => DatabaseError.UniqueConstraintFailed,
+                // A PRIMARY KEY or UNIQUE constraint failed
+                1555 or 2067 => DatabaseError.UniqueConstraintFailed,
 
                 _ => DatabaseError.Other
             };

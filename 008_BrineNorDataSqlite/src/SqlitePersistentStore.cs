@@ -160,8 +160,9 @@ namespace BrineNor.Data.Sqlite
         {
             await InitializeAsync(cancellationToken).ConfigureAwait(false);
 
-            // If this is the last call to the method, rollback the transaction, otherwise do nothing
-            if (Interlocked.Decrement(ref transactionReferenceCount) == 0)
+            // If this is the last call to the method, rollback the transaction, otherwise do nothing.
+            // A BeginTransactionAsync that threw before its transaction started leaves none to roll back.
+            if (Interlocked.Decrement(ref transactionReferenceCount) == 0 && transaction is not null)
             {
                 await transaction.RollbackAsync(cancellationToken).ConfigureAwait(false);
                 await transaction.DisposeAsync().ConfigureAwait(false);
@@ -206,12 +207,12 @@ namespace BrineNor.Data.Sqlite
                 return;
             }
 
-            // Check again after acquiring the semaphore
-            if (initialized)
-                return;
-
             try
             {
+                // Check again after acquiring the semaphore; returning here still releases it
+                if (initialized)
+                    return;
+
                 // Check if the database is in memory, if not make sure the directory exists
                 if (connection.State != ConnectionState.Open)
                 {
