@@ -66,7 +66,7 @@ namespace BrineNor.LegacyData.Plugin
             if (uri == null || !uri.IsFile)
                 throw new NotSupportedException();
 
-            // The container is disposed here on a database error, and is otherwise handed to the
+            // The container is disposed here on any import error, and is otherwise handed to the
             // caller, who owns its disposal.
             var container = new NodeContainer();
 
@@ -97,6 +97,12 @@ namespace BrineNor.LegacyData.Plugin
                     // Every other database error is reported as an unrecognized or newer file
                     // format.
                     throw new InvalidDataException(Resources.InvalidDataException_InvalidFileFormat, ex);
+                }
+                catch
+                {
+                    // Other errors, such as an unsupported type, dispose it too.
+                    container.Dispose();
+                    throw;
                 }
             }
 
@@ -136,7 +142,7 @@ namespace BrineNor.LegacyData.Plugin
                 // DISTINCT collapses the per-entity rows into one definition per (Type, Name).
                 command.CommandText = "SELECT DISTINCT Type, Name FROM Attributes ORDER BY Type, Name;";
 
-                var reader = command.ExecuteReader(System.Data.CommandBehavior.SingleResult);
+                using var reader = command.ExecuteReader(System.Data.CommandBehavior.SingleResult);
 
                 while (reader.Read())
                 {
@@ -184,7 +190,7 @@ namespace BrineNor.LegacyData.Plugin
                 // inner join means entities with no attribute rows are never imported.
                 command.CommandText = "SELECT E.EntityID, E.ParentID, E.Type, E.Name, A.Type, A.Name, A.Value FROM Entities E JOIN Attributes A ON A.EntityID = E.EntityID ORDER BY E.EntityID, A.Type, A.Name;";
 
-                var reader = command.ExecuteReader(System.Data.CommandBehavior.SingleResult);
+                using var reader = command.ExecuteReader(System.Data.CommandBehavior.SingleResult);
 
                 Node node = null;
                 Guid id = Guid.Empty;
@@ -305,7 +311,7 @@ namespace BrineNor.LegacyData.Plugin
             {
                 command.CommandText = "SELECT Name, Icons, Children FROM Types ORDER BY Name;";
 
-                var reader = command.ExecuteReader(System.Data.CommandBehavior.SingleResult);
+                using var reader = command.ExecuteReader(System.Data.CommandBehavior.SingleResult);
 
                 while (reader.Read())
                 {
@@ -315,10 +321,10 @@ namespace BrineNor.LegacyData.Plugin
                     if (name == "Root" || name == "Folder")
                         continue;
 
-                    // A stored empty string still splits into one empty element, so the checks
-                    // below would then see a length of 1.
-                    String[] icons = reader.IsDBNull(1) ? new String[0] : reader.GetString(1).Split(',');
-                    String[] children = reader.IsDBNull(2) ? new String[0] : reader.GetString(2).Split(',');
+                    // Empty elements are dropped, so a stored empty string gives no icon and no
+                    // child type.
+                    String[] icons = reader.IsDBNull(1) ? new String[0] : reader.GetString(1).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    String[] children = reader.IsDBNull(2) ? new String[0] : reader.GetString(2).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                     var node = new Node(Legacy.EntityType(name));
 
