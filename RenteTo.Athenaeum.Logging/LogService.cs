@@ -91,8 +91,8 @@ namespace RenteTo.Athenaeum.Logging
     /// Registers the specified <see cref="ILogWriter">log writer</see> to receive zero or more new <code>LogEntry</code> instances with the specified <see cref="Enum">severity</see> and <see cref="Enum">category</see>.
     /// </summary>
     /// <param name="writer">See <see cref="ILogWriter"/>.</param>
-    /// <param name="severity">See <see cref="Enum">Enum</see> For AssemblyQualifiedName <code>RenteTo.Athenaeum.Logging.Entry.LogSeverity</code>.</param>
-    /// <param name="category">See <see cref="Enum">Enum</see> For AssemblyQualifiedName <code>RenteTo.Athenaeum.Logging.Entry.LogCategory</code>.</param>
+    /// <param name="severity">See <see cref="Enum">Enum</see> For AssemblyQualifiedName <code>RenteTo.Athenaeum.Logging.LogSeverity</code>.</param>
+    /// <param name="category">See <see cref="Enum">Enum</see> For AssemblyQualifiedName <code>RenteTo.Athenaeum.Logging.LogCategory</code>.</param>
     public void Register(ILogWriter writer, Enum severity, Enum category)
     {
       #region Should Be Guarded By Host, Defensive Check Only
@@ -197,11 +197,11 @@ namespace RenteTo.Athenaeum.Logging
           var severity = (LogSeverity)Enum.ToObject(typeof(LogSeverity), entry.Severity);
           var category = (LogCategory)Enum.ToObject(typeof(LogCategory), entry.Category);
 
-          // A category of 0 matches every category. A writer registered at severity value 2
-          // receives entries of value 2 and above.
+          // A writer registered under LogCategory.None receives every category. A writer
+          // registered at severity value 2 receives entries of value 2 and above.
           foreach (var registry
               in writers.Where(registry
-                               => ((registry.Category == 0)
+                               => ((registry.Category == LogCategory.None)
                                    || (registry.Category == category))
                                   && (registry.Severity <= severity)))
           {
