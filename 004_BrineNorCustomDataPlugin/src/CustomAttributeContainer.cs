@@ -124,7 +124,7 @@ namespace BrineNor.CustomData.Plugin
         /// <summary>
         /// Handles the container closed event.
         /// </summary>
-        /// <param name="sender">The event send.</param>
+        /// <param name="sender">The event sender.</param>
         /// <param name="e">The event arguments.</param>
         private static void ContainerClosed(object sender, System.EventArgs e)
         {

@@ -33,7 +33,7 @@ namespace BrineNor.CustomData.Plugin
         private bool isEditing;
 
         /// <summary>
-        /// A list of attribut-value pairs.
+        /// A list of attribute-value pairs.
         /// </summary>
         private ObservableCollection<AttributeValuePairViewModel> values;
 
@@ -106,7 +106,7 @@ namespace BrineNor.CustomData.Plugin
 		}
 
         /// <summary>
-        /// Splits the attribte into its root and count.
+        /// Splits the attribute into its root and count.
         /// </summary>
         /// <param name="attribute">The attribute.</param>
         /// <param name="root">The root.</param>
@@ -245,7 +245,7 @@ namespace BrineNor.CustomData.Plugin
                 modified = true;
             }
 
-            // Remove any remaining attribtues.
+            // Remove any remaining attributes.
             foreach (Uri attributeUri in remainingAttributes)
             {
                 this.Node[attributeUri] = null;
@@ -329,7 +329,7 @@ namespace BrineNor.CustomData.Plugin
             // longer trigger naming or row appending.
             if (e.OldItems != null)
             {
-                foreach (AttributeValuePairViewModel item in e.OldItems.Cast<AttributeValuePairViewModel>())
+                foreach (AttributeValuePairViewModel item in e.OldItems)
                 {
                     item.PropertyChanged -= this.AttributeValuePairPropertyChanged;
                 }
@@ -337,7 +337,7 @@ namespace BrineNor.CustomData.Plugin
 
             if (e.NewItems != null)
             {
-                foreach (AttributeValuePairViewModel item in e.NewItems.Cast<AttributeValuePairViewModel>())
+                foreach (AttributeValuePairViewModel item in e.NewItems)
                 {
                     item.PropertyChanged += this.AttributeValuePairPropertyChanged;
                 }
