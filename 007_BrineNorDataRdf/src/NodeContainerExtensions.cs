@@ -28,7 +28,7 @@ namespace BrineNor.Data.Rdf
             if (container == null)
                 throw new ArgumentNullException(nameof(container));
 
-            return container.GetSubjectsWithPredicateObject(new PredicateObjectPair(predicate!, obj));
+            return container.GetSubjectsWithPredicateObject(new PredicateObjectPair(predicate, obj));
         }
 
         /// <summary>
@@ -123,8 +123,8 @@ namespace BrineNor.Data.Rdf
                 using (AesCryptoServiceProvider aes = new())
                 using (ICryptoTransform decryptor = aes.CreateDecryptor(key.GetBytes(32), key.GetBytes(16)))
                 using (CryptoStream cryptoStream = new(fileStream, decryptor, CryptoStreamMode.Read))
-                using (GZipStream deflateStream = new(cryptoStream, CompressionMode.Decompress))
-                using (StreamReader reader = new(deflateStream))
+                using (GZipStream gzipStream = new(cryptoStream, CompressionMode.Decompress))
+                using (StreamReader reader = new(gzipStream))
                     container.Read(reader);
             }
         }
@@ -184,8 +184,8 @@ namespace BrineNor.Data.Rdf
             using (ICryptoTransform encryptor = aes.CreateEncryptor(key.GetBytes(32), key.GetBytes(16)))
             using (FileStream fileStream = new(fileName, FileMode.Create, FileAccess.Write, FileShare.Read))
             using (CryptoStream cryptoStream = new(fileStream, encryptor, CryptoStreamMode.Write))
-            using (GZipStream deflateStream = new(cryptoStream, CompressionMode.Compress))
-            using (StreamWriter writer = new(deflateStream))
+            using (GZipStream gzipStream = new(cryptoStream, CompressionMode.Compress))
+            using (StreamWriter writer = new(gzipStream))
             {
                 fileStream.Write(Signature, 0, Signature.Length);
                 fileStream.Write(salt, 0, salt.Length);

@@ -94,8 +94,8 @@ namespace BrineNor.Data.Rdf
                 container.Load(source.LocalPath, password);
             }
 
-            var list = container.Nodes.GroupBy(node => node.Values.FirstOrDefault(kv => kv.Predicate == RdfUri.Type).Object).ToList();
-            Node? rootNode = list.FirstOrDefault(g => g.Key as Uri == HvsUri.Root)?.FirstOrDefault();
+            var nodesByType = container.Nodes.GroupBy(node => node.Values.FirstOrDefault(kv => kv.Predicate == RdfUri.Type).Object).ToList();
+            Node? rootNode = nodesByType.FirstOrDefault(g => g.Key as Uri == HvsUri.Root)?.FirstOrDefault();
 
             if (rootNode == null)
                 throw new InvalidOperationException("Missing root node.");
@@ -103,16 +103,16 @@ namespace BrineNor.Data.Rdf
             if (rootNode.Uri.Scheme != "hv" || !Guid.TryParse(rootNode.Uri.LocalPath, out Guid rootNodeId))
                 throw new InvalidOperationException($"Invalid root URI: {rootNode.Uri}");
 
-            var attributes = GetLookupDictionary(list.FirstOrDefault(g => g.Key as Uri == HvsUri.Attribute) ?? Enumerable.Empty<Node>(), HvsUri.Attribute);
-            var inputMaps = GetLookupDictionary(list.FirstOrDefault(g => g.Key as Uri == HvsUri.InputMap) ?? Enumerable.Empty<Node>(), HvsUri.InputMap);
-            var types = GetTypeDocuments(list.FirstOrDefault(g => g.Key as Uri == HvsUri.Type) ?? Enumerable.Empty<Node>());
+            var attributes = GetLookupDictionary(nodesByType.FirstOrDefault(g => g.Key as Uri == HvsUri.Attribute) ?? Enumerable.Empty<Node>(), HvsUri.Attribute);
+            var inputMaps = GetLookupDictionary(nodesByType.FirstOrDefault(g => g.Key as Uri == HvsUri.InputMap) ?? Enumerable.Empty<Node>(), HvsUri.InputMap);
+            var types = GetTypeDocuments(nodesByType.FirstOrDefault(g => g.Key as Uri == HvsUri.Type) ?? Enumerable.Empty<Node>());
 
             Dictionary<Guid, NodeMap> documents = new();
             HashSet<Relation> relations = new();
             
             foreach (var type in types)
             {
-                LoadDocuments(attributes, inputMaps, documents, relations, list.FirstOrDefault(g => g.Key as Uri == type.Value.Node.Uri) ?? Enumerable.Empty<Node>(), type.Value);
+                LoadDocuments(attributes, inputMaps, documents, relations, nodesByType.FirstOrDefault(g => g.Key as Uri == type.Value.Node.Uri) ?? Enumerable.Empty<Node>(), type.Value);
             }
             
             foreach (var type in types.Values)

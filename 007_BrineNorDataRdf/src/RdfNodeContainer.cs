@@ -44,10 +44,10 @@ namespace BrineNor.Data.Rdf {
             // Retracting the subject's old statements first makes Add a replace, and the result is
             // true only when an earlier record was removed. ToArray copies the matches so the
             // graph isn't changed while its own index is enumerated.
-            var x = graph.Retract(graph.GetTriplesWithSubject(node.Uri).ToArray());
+            var replaced = graph.Retract(graph.GetTriplesWithSubject(node.Uri).ToArray());
             IUriNode subj = graph.CreateUriNode(node.Uri);
             graph.Assert(node.Values.Select(v => new Triple(subj, graph.CreateUriNode(v.Predicate), nodeConverter.Convert(v.Object))));
-            return x;
+            return replaced;
         }
 
         public void Dispose() {
