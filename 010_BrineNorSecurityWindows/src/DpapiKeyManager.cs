@@ -84,8 +84,7 @@ namespace BrineNor.Security.Windows
             if (File.Exists(path))
             {
                 var protectedData = await File.ReadAllBytesAsync(path, cancellationToken).ConfigureAwait(false);
-                var key = ProtectedData.Unprotect(protectedData, GetEntropy(keyName), DataProtectionScope.CurrentUser);
-                return key;
+                return ProtectedData.Unprotect(protectedData, GetEntropy(keyName), DataProtectionScope.CurrentUser);
             }
             // A missing file means no key; unlike GetOrCreateKeyAsync, nothing is created.
             return null;
