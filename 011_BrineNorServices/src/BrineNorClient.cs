@@ -51,7 +51,7 @@ namespace BrineNor.Services
 			// got.
 			BrineNorSqlCeDataProvider sqlCe = null;
 			BrineNorService service = null;
-			BrineNorClient vault = null;
+			BrineNorClient client = null;
 			try
 			{
 				// Create SQL CE data provider and service.
@@ -61,13 +61,13 @@ namespace BrineNor.Services
 				service = new BrineNorService(sqlCe);
 
 				// Created wrapped client that owns the objects.
-				vault = new BrineNorClient(service);
+				client = new BrineNorClient(service);
 			}
 			finally
 			{
-				// A null vault means an exception was thrown. The exception still propagates after
+				// A null client means an exception was thrown. The exception still propagates after
 				// this cleanup, so Create never returns null.
-				if (vault == null)
+				if (client == null)
 				{
 					// Dispose on failure.
 					if (service != null)
@@ -85,7 +85,7 @@ namespace BrineNor.Services
 			}
 			// On success the caller owns the client and must dispose or close it to release the
 			// database.
-			return vault;
+			return client;
 		}
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace BrineNor.Services
 		{
 			BrineNorSqlCeDataProvider sqlCe = null;
 			BrineNorService service = null;
-			BrineNorClient vault = null;
+			BrineNorClient client = null;
 			try
 			{
 				// Open SQL CE data provider and service.
@@ -108,24 +108,24 @@ namespace BrineNor.Services
 				service = new BrineNorService(sqlCe);
 
 				// Created wrapped client that owns the objects.
-				vault = new BrineNorClient(service);
+				client = new BrineNorClient(service);
 			}
 			catch (IncorrectVersionException)
 			{
 				// A version mismatch is swallowed here, so Open returns null instead of throwing,
 				// which lets the caller move on to Upgrade. Any other exception propagates after
 				// the cleanup in finally.
-				if (vault != null)
+				if (client != null)
 				{
-					vault.Dispose();
-					vault = null;
+					client.Dispose();
+					client = null;
 				}
 			}
 			finally
 			{
-				// This cleanup also covers the version-mismatch case, in which vault is null and
+				// This cleanup also covers the version-mismatch case, in which client is null and
 				// the provider or service built so far is disposed.
-				if (vault == null)
+				if (client == null)
 				{
 					// Dispose on failure.
 					if (service != null)
@@ -139,7 +139,7 @@ namespace BrineNor.Services
 				}
 			}
 			// The result is null only when an IncorrectVersionException was caught.
-			return vault;
+			return client;
 		}
 
 		/// <summary>
@@ -154,7 +154,7 @@ namespace BrineNor.Services
 		{
 			BrineNorSqlCeDataProvider sqlCe = null;
 			BrineNorService service = null;
-			BrineNorClient vault = null;
+			BrineNorClient client = null;
 			try
 			{
 				// Copy existing file to a backup file.
@@ -172,13 +172,13 @@ namespace BrineNor.Services
 				service = new BrineNorService(sqlCe);
 
 				// Created wrapped client that owns the objects.
-				vault = new BrineNorClient(service);
+				client = new BrineNorClient(service);
 			}
 			finally
 			{
 				// If the upgrade throws, the exception propagates after disposal and the backup
 				// file remains.
-				if (vault == null)
+				if (client == null)
 				{
 					// Dispose on failure.
 					if (service != null)
@@ -191,7 +191,7 @@ namespace BrineNor.Services
 					}
 				}
 			}
-			return vault;
+			return client;
 		}
 
 		#endregion
@@ -435,10 +435,10 @@ namespace BrineNor.Services
 			{
 				// The client owns the service. Disposing the service in turn disposes the data
 				// provider and closes the database file.
-				IDisposable vault = service as IDisposable;
-				if (vault != null)
+				IDisposable disposable = service as IDisposable;
+				if (disposable != null)
 				{
-					vault.Dispose();
+					disposable.Dispose();
 					// The field is cleared so that a second Dispose does not dispose the service
 					// again.
 					service = null;

@@ -41,7 +41,7 @@ namespace BrineNor.Services
         }
 
         /// <summary>
-        /// Creates AES-Compatbile Credentials from SecureString.
+        /// Creates AES-compatible Credentials from SecureString.
         /// </summary>
         /// <param name="secureString"></param>
         /// <returns></returns>
@@ -137,9 +137,9 @@ namespace BrineNor.Services
             {
                 selfPtr = Marshal.SecureStringToGlobalAllocUnicode(secureString);
                 otherPtr = Marshal.SecureStringToGlobalAllocUnicode(other);
-                int cpos = 0;
+                int position = 0;
                 int offset = 0;
-                while (cpos < length)
+                while (position < length)
                 {
                     short selfValue = Marshal.ReadInt16(selfPtr, offset);
                     short otherValue = Marshal.ReadInt16(otherPtr, offset);
@@ -149,7 +149,7 @@ namespace BrineNor.Services
                         return false;
                     }
 
-                    ++cpos;
+                    ++position;
                     offset += 2;
                 }
 

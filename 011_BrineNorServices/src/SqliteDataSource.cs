@@ -210,7 +210,7 @@ namespace BrineNor.Services
             return databaseKey;
         }
 
-        private async Task SetDatabaseEncryptionAsync(BrineNor.Data.Core.Database database, ContentSerializer contentSerializer)
+        private async Task SetDatabaseEncryptionAsync(Database database, ContentSerializer contentSerializer)
         {
             // Check if the database is encrypted.
             var databaseKeyNameBytes = await database.GetConfigurationAsync("DatabaseKeyName").ConfigureAwait(false);
