@@ -53,10 +53,7 @@ public partial class SortedCollectionConverter : IValueConverter
 
 		public ViewModelPropertyComparer(
 			string propertyName,
-			IComparer
-
-
-			comparer
+			IComparer comparer
 		)
 		{
 			this.propertyName = propertyName ?? throw new System.ArgumentNullException(nameof(propertyName));

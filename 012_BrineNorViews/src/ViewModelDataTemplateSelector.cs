@@ -64,11 +64,11 @@ public class ViewModelDataTemplateSelector : DataTemplateSelector
                         // stay intact.
                         templateTypeName = namespacePart + classPart.Replace(search, replace, StringComparison.Ordinal);
 
-                        var genericTypeArguments = templateTypeName.IndexOf('`', StringComparison.Ordinal);
+                        var arityIndex = templateTypeName.IndexOf('`', StringComparison.Ordinal);
                         // Drops the generic arity suffix, so Item`1 looks for a non-generic Item.
-                        if (genericTypeArguments > 0)
+                        if (arityIndex > 0)
                         {
-                            templateTypeName = templateTypeName[..genericTypeArguments];
+                            templateTypeName = templateTypeName[..arityIndex];
                         }
 
                         // A name without an assembly only resolves in the calling assembly or the

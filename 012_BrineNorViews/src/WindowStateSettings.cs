@@ -1,7 +1,5 @@
-using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Windows;
-using BrineNor.Services;
 
 namespace BrineNor.Views;
 

@@ -66,7 +66,7 @@ namespace BrineNor.Views.DragDrop
         /// </summary>
         private static DragDropEffects Convert(DragEffects effects)
         {
-            if (effects == (DragEffects.All))
+            if (effects == DragEffects.All)
             {
                 return DragDropEffects.All;
             }
