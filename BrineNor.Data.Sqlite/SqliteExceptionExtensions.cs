@@ -1,5 +1,6 @@
 using BrineNor.Data.Abstractions;
 using Microsoft.Data.Sqlite;
+using SQLitePCL;
 
 namespace BrineNor.Data.Sqlite
 {
@@ -10,10 +11,8 @@ namespace BrineNor.Data.Sqlite
             // Matching uses the extended error code. Any code not listed here maps to Other.
             DatabaseError error = exception.SqliteExtendedErrorCode switch
             {
-                // Foreign key constraint failed
-                787 => DatabaseError.ForeignKeyConstraintFailed,
-                // A PRIMARY KEY or UNIQUE constraint failed
-                1555 or 2067 => DatabaseError.UniqueConstraintFailed,
+                raw.SQLITE_CONSTRAINT_FOREIGNKEY => DatabaseError.ForeignKeyConstraintFailed,
+                raw.SQLITE_CONSTRAINT_PRIMARYKEY or raw.SQLITE_CONSTRAINT_UNIQUE => DatabaseError.UniqueConstraintFailed,
 
                 _ => DatabaseError.Other
             };
