@@ -37,9 +37,7 @@ namespace BrineNor.Services
                         Byte[] bytes = Encoding.UTF8.GetBytes(value);
                         cryptoStream.Write(bytes, 0, bytes.Length);
                         cryptoStream.FlushFinalBlock();
-                        Byte[] encryptedBytes = memoryStream.ToArray();
-                        string encrypted = Convert.ToBase64String(encryptedBytes);
-                        return encrypted;
+                        return Convert.ToBase64String(memoryStream.ToArray());
                     }
                 }
             }
@@ -66,8 +64,7 @@ namespace BrineNor.Services
                     {
                         Byte[] decryptedBytes = new Byte[bytes.Length];
                         int realLength = cryptoStream.ReadAtLeast(decryptedBytes, decryptedBytes.Length, false);
-                        string decrypted = Encoding.UTF8.GetString(decryptedBytes, 0, realLength);
-                        return decrypted;
+                        return Encoding.UTF8.GetString(decryptedBytes, 0, realLength);
                     }
                 }
             }
